@@ -1,0 +1,7 @@
+namespace Plugin.App.Models
+{
+    public class BellissimoSettings
+    {
+        public string MenuAddress { get; set; }
+    }
+}
