@@ -19,8 +19,8 @@ namespace Plugin.App
     {
         protected override void Load(ContainerBuilder builder)
         {
-            builder.Register(_ => PluginContext.Operations).As<IOperationService>().ExternallyOwned();
-            builder.Register(_ => PluginContext.Integration).As<IPluginIntegrationService>().ExternallyOwned();
+            builder.Register(_ => PluginContext.Operations).As<IOperationService>();
+            builder.Register(_ => PluginContext.Integration).As<IPluginIntegrationService>();
             builder.Register(c => new LoggerConfiguration()
                     .WriteTo.File(Path.Combine(c.Resolve<IPluginIntegrationService>().GetConfigsDirectoryPath(),
                         "logs", GeneralConstantsService.ProjectName + ".log"))

@@ -16,6 +16,7 @@ namespace Plugin.App.Tests
         {
             var nomenclature = front.Resolve<INomenclatureService>();
             nomenclature.Start();
+            // GetProduct(List) answers null until the nomenclature is in the cache.
             Assert.True(!loaded || SpinWait.SpinUntil(() => nomenclature.GetProduct(new List<Guid>())?.Count == 0, Front.Timeout));
             return nomenclature;
         }
