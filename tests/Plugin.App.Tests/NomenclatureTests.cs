@@ -47,6 +47,17 @@ namespace Plugin.App.Tests
         }
 
         [Fact]
+        public void EmptyOrCorruptFile_IsDownloadedAgain()
+        {
+            foreach (var content in new[] { "", "{ not json" })
+            {
+                using var front = new Front(_coded);
+                File.WriteAllText(front.PathOf("Nomenclature.dat"), content);
+                Assert.Equal(_coded.PackageCode, Started(front).GetProduct(_coded.Id).PackageCode);
+            }
+        }
+
+        [Fact]
         public void GetProductTest_AnswersOnlyAProductWithPackageCode()
         {
             using (var front = new Front(_coded, _uncoded))

@@ -141,8 +141,18 @@ namespace Plugin.App.Services
                     using (var fileStream = new FileStream(_fileNomenclature, FileMode.Open))
                     using (TextReader reader = new StreamReader(fileStream))
                     {
-                        var n = JsonConvert.DeserializeObject<NomenclatureData>(reader.ReadToEnd());
-                        if (n.UpdateAt.AddHours(12) < DateTimeOffset.Now)
+                        NomenclatureData n = null;
+                        try
+                        {
+                            n = JsonConvert.DeserializeObject<NomenclatureData>(reader.ReadToEnd());
+                        }
+                        catch (JsonException e)
+                        {
+                            _logger.Information(e, "[{Service}] Nomenclature file is unreadable: {ExMessage}",
+                                nameof(NomenclatureService), e.Message);
+                        }
+
+                        if (n == null || n.UpdateAt.AddHours(12) < DateTimeOffset.Now)
                         {
                             reader.Close();
                             fileStream.Close();
