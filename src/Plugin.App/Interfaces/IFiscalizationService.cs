@@ -9,7 +9,7 @@ namespace Plugin.App.Interfaces
     {
         SaleResponseInfo GetFiscalInfo(Guid orderId);
         void AddFiscalInfo(SendExternalData info);
-        Document GetFiscalData(SaleResponseInfo fiscalData, string casheNumber);
+        Document GetFiscalData(SaleResponseInfo fiscalData, string cashNumber);
         Document GetFeedbackQR(string orderId, string organizationId);
         bool TryRefundOrder(ref IOrder order);
         bool CloseFiscalSession();

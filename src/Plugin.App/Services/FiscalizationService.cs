@@ -86,14 +86,14 @@ namespace Plugin.App.Services
             _saleResponseCache.AddOrUpdate(info);
         }
 
-        public Document GetFiscalData(SaleResponseInfo fiscalData, string casheNumber)
+        public Document GetFiscalData(SaleResponseInfo fiscalData, string cashNumber)
         {
             var document = new Document();
 
             document.Markup = new XElement("left");
             document.Markup.Add(new XElement("left", "Фискальная информация"));
             document.Markup.Add(new XElement("pair", new XAttribute("left", "Номер версии ВК"),
-                new XAttribute("right", casheNumber)));
+                new XAttribute("right", cashNumber)));
             document.Markup.Add(new XElement("pair", new XAttribute("left", "Серийный номер ФМ"),
                 new XAttribute("right", fiscalData.TerminalId)));
             document.Markup.Add(new XElement("pair", new XAttribute("left", "Номер чека"),
