@@ -64,7 +64,7 @@ namespace Plugin.App.Services
                                 $"Не удалось найти запрашиваемый заказ с id - {orderId}"
                             );
                 var externalData =
-                    _operationService.TryGetOrderExternalDataByKey(order, "UniversalCommunicator");
+                    _operationService.TryGetOrderExternalDataByKey(order, GeneralConstantsService.ExternalDataUCKey);
                 return externalData?.JsonToObject<SaleResponseInfo>();
             }
             catch (ArgumentNullException ex)
@@ -195,13 +195,13 @@ namespace Plugin.App.Services
         {
             if (_communicatorClient.CloseZReport())
             {
-                _operationService.AddNotificationMessage("Смена успешно закрыта", "iiko-universal-communicator",
+                _operationService.AddNotificationMessage("Смена успешно закрыта", GeneralConstantsService.ProjectName,
                     TimeSpan.FromSeconds(20));
                 return true;
             }
 
             _operationService.AddErrorMessage("Произошел сбой при закрытии смены",
-                "iiko-universal-communicator", TimeSpan.FromSeconds(20));
+                GeneralConstantsService.ProjectName, TimeSpan.FromSeconds(20));
             _logger?.Error("Произошел сбой при закрытии смены");
             return false;
         }
@@ -210,13 +210,13 @@ namespace Plugin.App.Services
         {
             if (_communicatorClient.OpenZReport())
             {
-                _operationService.AddNotificationMessage("Смена успешно открыта", "iiko-universal-communicator",
+                _operationService.AddNotificationMessage("Смена успешно открыта", GeneralConstantsService.ProjectName,
                     TimeSpan.FromSeconds(20));
                 return true;
             }
 
             _operationService.AddErrorMessage("Произошел сбой при открытии смены",
-                "iiko-universal-communicator", TimeSpan.FromSeconds(20));
+                GeneralConstantsService.ProjectName, TimeSpan.FromSeconds(20));
             _logger?.Error("Произошел сбой при открытии смены");
             return false;
         }
