@@ -123,7 +123,7 @@ namespace Plugin.App.Services
             catch (Exception e)
             {
                 _logger.Information(e,
-                    "[{Service}] Method {Method} end working with exception: {EmMessage}",
+                    "[{Service}] Method {Method} end working with exception: {ExMessage}",
                     nameof(NomenclatureService),
                     nameof(UpdateNomenclature),
                     e.Message);
