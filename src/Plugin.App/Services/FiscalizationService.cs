@@ -294,10 +294,6 @@ namespace Plugin.App.Services
         private readonly SourceCache<SendExternalData, Guid> _saleResponseCache =
             new SourceCache<SendExternalData, Guid>(x => x.Order);
 
-        #endregion
-
-        #region private fields
-
         private IUniversalCommunicatorClient _communicatorClient;
 
         #endregion
